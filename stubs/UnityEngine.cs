@@ -114,10 +114,21 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>
+        /// Sends a message; as in Unity, a script's exception is logged and the frame goes on.
+        /// </summary>
         internal static object Call(Component c, string method, params object[] args)
         {
             MethodInfo m = c.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            return m?.Invoke(c, BindingFlags.DoNotWrapExceptions, null, args, null);
+            try
+            {
+                return m?.Invoke(c, BindingFlags.DoNotWrapExceptions, null, args, null);
+            }
+            catch (Exception e)
+            {
+                Console.Error.WriteLine(e);
+                return null;
+            }
         }
 
         internal static void Send(GameObject g, string method, params object[] args)

@@ -125,12 +125,14 @@ public class GameTests
             (false, false, "Player 1 wins!"), (false, true, "Player 2 wins!") })
         {
             BallManager balls = Load(ai);
+            Touch(-4, 0);
             Component[] losers = leftLoses ? Object.FindObjectsOfType<Player1>() : Object.FindObjectsOfType<Player2>();
             foreach (Component ball in losers)
             {
                 // Beyond the edge of the field, in the dead zone.
                 ball.transform.position = new Vector3(ball.transform.position.x * 1.45f, ball.transform.position.y);
             }
+            Touch();
             Frames(3 * Program.FrameTime);
             Assert.Equal(text, Gui.endText.text);
             Assert.True(Gui.endPanel.activeSelf);
