@@ -111,6 +111,9 @@ public static class Program
             return;
         }
         LoadScene(args[0] == "single", args.Length == 2 ? int.Parse(args[1]) : 0);
+        // The buttons hold their targets, as in Unity, so they still answer once the game has ended.
+        AudioManager audio = Object.FindObjectOfType<AudioManager>();
+        demoManager demo = Object.FindObjectOfType<demoManager>();
         Engine.Step(FrameTime);
         Show();
 
@@ -133,12 +136,11 @@ public static class Program
                         frames = (int)Math.Round(Number(word[1]) / FrameTime);
                         break;
                     case "mute":
-                        AudioManager audio = Object.FindObjectOfType<AudioManager>();
                         audio.PlayButtonPress();
                         audio.Switch();
                         break;
                     case "spawn":
-                        Object.FindObjectOfType<demoManager>().SpawnBall();
+                        demo.SpawnBall();
                         break;
                     default:
                         throw new FormatException();
