@@ -14,6 +14,7 @@ public class AudioManager : MonoBehaviour
     public AudioClip buttonPress;
     public AudioClip explosion;
     bool sound;
+    static AudioManager instance;
 
     public AudioClip[] soundClips;
 
@@ -21,6 +22,12 @@ public class AudioManager : MonoBehaviour
     void Start ()
     {
         // Survives scene loads so music keeps playing between scenes.
+        // A reloaded scene's copy replaces the kept one.
+        if (instance != null)
+        {
+            Destroy(instance.gameObject);
+        }
+        instance = this;
         DontDestroyOnLoad(gameObject);
 
         if (PlayerPrefs.GetInt("Muted") == 1)
