@@ -17,7 +17,7 @@ public class Ball : MonoBehaviour
 
     private void OnTriggerEnter2D(Collider2D other)
     {
-        if ((other.GetComponent<DeadZone>() != null))
+        if (other.GetComponent<DeadZone>() != null)
         {
             Die();
         }
@@ -30,7 +30,7 @@ public class Ball : MonoBehaviour
 
     private void Die()
     {
-        GameObject go = (GameObject)Instantiate(explosion, transform.position, Quaternion.identity);
+        GameObject go = Instantiate(explosion, transform.position, Quaternion.identity);
 
         FindObjectOfType<AudioManager>().PlayExplosion();
 
