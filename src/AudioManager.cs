@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Advertisements;
 
 /// <summary>
 /// Plays looping background music and pooled sound effects; the mute state persists in PlayerPrefs

@@ -527,7 +527,3 @@ namespace UnityEngine.Analytics
         public static void CustomEvent(string customEventName, IDictionary<string, object> eventData) => Console.WriteLine("analytics: " + customEventName + " " + string.Join(", ", eventData.Select(p => p.Key + "=" + p.Value)));
     }
 }
-
-namespace UnityEngine.Advertisements
-{
-}
