@@ -220,7 +220,7 @@ public class BallManager : MonoBehaviour
         {
          
             activeBall = player2[Random.Range(0, player2.Length)].gameObject;
-            targetBall = GetClosestDeadZone();
+            targetBall = GetClosestBallToDeadZone();
     
             Invoke("AIShoot", Random.Range(1f, 4f));
             
@@ -380,7 +380,7 @@ public class BallManager : MonoBehaviour
     /// <summary>
     /// Picks the Player1 ball closest to any dead zone as the computer's target.
     /// </summary>
-    GameObject GetClosestDeadZone()
+    GameObject GetClosestBallToDeadZone()
     {
         if (player1.Length == 0)
         {
