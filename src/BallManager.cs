@@ -239,19 +239,19 @@ public class BallManager : MonoBehaviour
             // ignores touches.
             if (turn || !ai)
             {
-                Vector3 dir = activeBall.transform.position;
-                dir.z = 0;
+                Vector3 ballPos = activeBall.transform.position;
+                ballPos.z = 0;
                 // The shot direction points from the finger toward the ball, so dragging back
                 // launches the ball forward.
-                Vector3 touchTemp = dir - touchPosition;
-                touchTemp.z = 0;
-                touchTemp.Normalize();
+                Vector3 shotDir = ballPos - touchPosition;
+                shotDir.z = 0;
+                shotDir.Normalize();
 
                 // Releasing the touch fires with the current power, then resets the power cycle to
                 // its minimum rising.
                 if (Input.touches.Length <= 0)
                 {
-                    Shoot(touchTemp * power);
+                    Shoot(shotDir * power);
 
                     power = minPower;
                     powerGrowing = true;
@@ -268,10 +268,10 @@ public class BallManager : MonoBehaviour
                     lr.enabled = true;
 
                     // Moves the aim line toward the camera by 2 units so it draws over the balls.
-                    lr.SetPosition(0, dir - Vector3.forward * 2);
+                    lr.SetPosition(0, ballPos - Vector3.forward * 2);
 
                     GetPower();
-                    Vector3 pos = dir + touchTemp * power;
+                    Vector3 pos = ballPos + shotDir * power;
 
                     lr.SetPosition(1, pos - Vector3.forward * 2);
                 }
@@ -325,21 +325,21 @@ public class BallManager : MonoBehaviour
                 return null;
             }
 
-            GameObject temp = player1[0].gameObject;
-            float distance = Vector2.Distance(position, temp.transform.position);
+            GameObject closest = player1[0].gameObject;
+            float distance = Vector2.Distance(position, closest.transform.position);
 
             for (int i = 0; i < player1.Length; i++)
             {
                 if (Vector2.Distance(position, player1[i].transform.position) < distance)
                 {
-                    temp = player1[i].gameObject;
-                    distance = Vector2.Distance(position, temp.transform.position);
+                    closest = player1[i].gameObject;
+                    distance = Vector2.Distance(position, closest.transform.position);
                 }
             }
 
             if (distance < maxDistance)
             {
-                return temp;
+                return closest;
             }
             else
             {
@@ -353,21 +353,21 @@ public class BallManager : MonoBehaviour
                 return null;
             }
 
-            GameObject temp = player2[0].gameObject;
-            float distance = Vector2.Distance(position, temp.transform.position);
+            GameObject closest = player2[0].gameObject;
+            float distance = Vector2.Distance(position, closest.transform.position);
 
             for (int i = 0; i < player2.Length; i++)
             {
                 if (Vector2.Distance(position, player2[i].transform.position) < distance)
                 {
-                    temp = player2[i].gameObject;
-                    distance = Vector2.Distance(position, temp.transform.position);
+                    closest = player2[i].gameObject;
+                    distance = Vector2.Distance(position, closest.transform.position);
                 }
             }
 
             if (distance < maxDistance)
             {
-                return temp;
+                return closest;
             }
             else
             {
@@ -387,7 +387,7 @@ public class BallManager : MonoBehaviour
             return null;
         }
 
-        GameObject temp = player1[0].gameObject;
+        GameObject closest = player1[0].gameObject;
 
         float closestDistance = Mathf.Infinity;
         for (int i = 0; i < player1.Length; i++)
@@ -402,11 +402,11 @@ public class BallManager : MonoBehaviour
             }
             if (distance < closestDistance)
             {
-                temp = player1[i].gameObject;
+                closest = player1[i].gameObject;
                 closestDistance = distance;
             }
         }
-        return temp;
+        return closest;
 
     }
 
